@@ -7,17 +7,11 @@ namespace AppServer
 {
     public static class Program
     {
-        public static ServiceHost Host(int port)
-        {
-            var host = new ServiceHost(typeof(AppServerService), new Uri("net.tcp://localhost:" + port + "/"));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), typeof(IAppServerService).Name);
-            host.Open();
-            return host;
-        }
-
         public static void Main(string[] args)
         {
-            var host = Host(int.Parse(args[0]));
+            var host = new ServiceHost(typeof(AppServerService), new Uri("net.tcp://localhost:" + args[0] + "/"));
+            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), typeof(IAppServerService).Name);
+            host.Open();
             Console.WriteLine("App server stand-in listening on " + host.BaseAddresses[0] + typeof(IAppServerService).Name);
             Console.ReadLine();
             host.Close();
