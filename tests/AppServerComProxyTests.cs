@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
-using KactusComBridge;
 using KactusComBridge.ServiceReference;
 using Xunit;
 
