@@ -91,7 +91,7 @@ namespace KactusComBridge.Tests
             Assert.Equal(1, Login("", out output, out error));
             Assert.Equal("No user was given", error);
 
-            host.Abort();
+            relay.Cut();
             Assert.Equal(0, Login("ana", out output, out error));
             Assert.Equal(0, output);
             Assert.False(string.IsNullOrEmpty(error));
