@@ -60,9 +60,10 @@ namespace KactusComBridge
 
         /// <summary>
         /// FaultException derives from CommunicationException, so its catch must stay first.
-        /// Otherwise a server-side fault would trigger a reconnect and a second apply. Lost
-        /// connections and timeouts get one reconnect and one retry. An exception from the retry
-        /// leaves the catch block as it is, not as a COMException.
+        /// Otherwise a server-side fault would trigger a reconnect and a second apply. A lost
+        /// connection gets one reconnect and one retry; a timeout is reported with the inactivity
+        /// message. An exception from the retry leaves the catch block as it is, not as a
+        /// COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -93,16 +94,10 @@ namespace KactusComBridge
 
                 return returnValue;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                object returnValue;
-                returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (returnValue == null)
-                    returnValue = DBNull.Value;
-
-                return returnValue;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName +Message);
             }
             catch (Exception ex)
             {
@@ -412,13 +407,15 @@ namespace KactusComBridge
         #region IAppServerComProxy Members
 
         /// <summary>
-        /// Stores both values for InicializaServer and builds a new channel from them. It must run
-        /// before any other member.
+        /// Stores both values for InicializaServer and builds a new channel from them, after
+        /// aborting the one it replaces. It must run before any other member.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -592,8 +589,9 @@ namespace KactusComBridge
         #region IAppServerComProxy Members
 
         /// <summary>
-        /// pDataIN must be an object[]. Lost connections and timeouts get one reconnect and one
-        /// retry with the same input. Failures inside the retry are not converted to COMException.
+        /// pDataIN must be an object[]. A lost connection gets one reconnect and one retry with the
+        /// same input; a timeout is reported with the inactivity message. Failures inside the retry
+        /// are not converted to COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -602,9 +600,6 @@ namespace KactusComBridge
 
             object[] vaA, vasA;
             int enteroA;
-
-            object[] vaB, vasB;
-            int enteroB;
 
             try
             {
@@ -626,13 +621,10 @@ namespace KactusComBridge
                 pDataOUT = vasA;
                 return enteroA;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                vaB = (object[])pDataIN;
-                enteroB = com.EjecutarSQL(vaB, out vasB, out pStError);
-                pDataOUT = vasB;
-                return enteroB;
+                // The server may already have run the statement, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

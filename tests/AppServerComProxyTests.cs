@@ -128,6 +128,9 @@ namespace KactusComBridge.Tests
             Assert.Equal(DBNull.Value, provider.AS_ApplyUpdates("dsp", new byte[] { 1, 2, 3 }, 0, out errors, ref owner));
             Assert.Equal(0, errors);
             Assert.Equal(3, owner);
+            // A timed-out apply may already be committed, so it is reported and not sent again.
+            relay.Cut();
+            Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => provider.AS_ApplyUpdates("dsp", new byte[] { 1 }, 0, out errors, ref owner)).Message);
         }
 
         [Fact]
@@ -215,6 +218,8 @@ namespace KactusComBridge.Tests
             Assert.Equal(0, client.EjecutarSQL(new object[] { "update t" }, out output, out error));
             Assert.Equal(new object[] { "ana", "ACME", "update t" }, output);
             Assert.Equal("", error);
+            relay.Cut();
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "update t" }, out output, out error)).Message);
         }
 
         [Fact]
@@ -223,10 +228,12 @@ namespace KactusComBridge.Tests
             Login();
             client.AsignaEmpresa(new object[] { "ACME" });
             relay.Cut();
-            object output;
+            int records;
+            object parameters = "p", owner = null, output;
             string error;
-            Assert.Equal(0, client.EjecutarSQL(new object[] { "update t" }, out output, out error));
+            Assert.Equal("dsp|q|p", Encoding.UTF8.GetString((byte[])provider.AS_GetRecords("dsp", -1, out records, 0, "q", ref parameters, ref owner)));
             // A new session: the login was replayed, the company was not.
+            Assert.Equal(0, client.EjecutarSQL(new object[] { "update t" }, out output, out error));
             Assert.Equal(new object[] { "ana", null, "update t" }, output);
         }
 
@@ -237,7 +244,9 @@ namespace KactusComBridge.Tests
             string error;
             Assert.Equal(1, Login("", out output, out error));
             relay.Cut();
-            Assert.Equal("No user was given", Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "q" }, out output, out error)).Message);
+            int records;
+            object parameters = "p", owner = null;
+            Assert.Equal("No user was given", Assert.Throws<COMException>(() => provider.AS_GetRecords("dsp", -1, out records, 0, "q", ref parameters, ref owner)).Message);
         }
 
         [Fact]
