@@ -25,14 +25,27 @@ namespace KactusComBridge.Tests
 
         public AppServerComProxyTests()
         {
-            int serverPort = FreePort();
-            relay = new Relay(serverPort);
-            port = relay.Port;
-            // The server listens behind the relay but answers to the address that clients use.
-            host = new ServiceHost(typeof(AppServer.AppServerService));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://localhost:" + port + "/IAppServerService", new Uri("net.tcp://localhost:" + serverPort + "/IAppServerService"));
-            host.Open();
+            while (true)
+            {
+                int serverPort = FreePort();
+                relay = new Relay(serverPort);
+                port = relay.Port;
+                // The server listens behind the relay but answers to the address that clients use.
+                host = new ServiceHost(typeof(AppServer.AppServerService));
+                host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None),
+                    "net.tcp://localhost:" + port + "/IAppServerService", new Uri("net.tcp://localhost:" + serverPort + "/IAppServerService"));
+                try
+                {
+                    host.Open();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    // The free port was taken again before the host could listen on it.
+                    host.Abort();
+                    relay.Dispose();
+                }
+            }
             client = proxy;
             provider = proxy;
             client.Set_Appserver("localhost", port.ToString());
