@@ -510,7 +510,7 @@ namespace KactusComBridge
             }
             catch (Exception ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message); ;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
 
@@ -527,9 +527,7 @@ namespace KactusComBridge
             try
             {
                 object[] va = (object[])pDataIN;
-                int entero;
-                entero = com.GenerarRMT(va);
-                return entero;
+                return com.GenerarRMT(va);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -598,9 +596,6 @@ namespace KactusComBridge
             object[] va, vas;
             int entero;
 
-            object[] vaA, vasA;
-            int enteroA;
-
             try
             {
                 va = (object[])pDataIN;
@@ -616,10 +611,10 @@ namespace KactusComBridge
             {
                 // The cast is repeated because va is not definitely assigned in this handler.
                 this.InicializaServer();
-                vaA = (object[])pDataIN;
-                enteroA = com.EjecutarSQL(vaA, out vasA, out pStError);
-                pDataOUT = vasA;
-                return enteroA;
+                va = (object[])pDataIN;
+                entero = com.EjecutarSQL(va, out vas, out pStError);
+                pDataOUT = vas;
+                return entero;
             }
             catch (TimeoutException ex)
             {
