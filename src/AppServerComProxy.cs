@@ -8,7 +8,7 @@ namespace KactusComBridge
     /// <summary>
     /// COM entry point for desktop clients. The Guid and ProgId are the identities that clients
     /// register and create by, so changing either breaks existing callers. Every operation goes
-    /// through com, which stays null until Set_Appserver runs.
+    /// through service, which stays null until Set_Appserver runs.
     /// </summary>
     [ComVisible(true)]
     [Guid("D70DE54D-07F0-4200-9497-DE7664D04AE4")]
@@ -21,7 +21,7 @@ namespace KactusComBridge
         /// Created by Set_Appserver and replaced on each reconnect, so do not cache it outside this
         /// class.
         /// </summary>
-        private IAppServerService com;
+        private IAppServerService service;
 
         /// <summary>
         /// Kept from the last ProgramLogin and Set_Appserver calls so InicializaServer can
@@ -70,7 +70,7 @@ namespace KactusComBridge
             try
             {
                 object returnValue;
-                returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                returnValue = this.service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null result would reach COM as Empty. DBNull reaches the client as a Null
                 // variant.
@@ -87,7 +87,7 @@ namespace KactusComBridge
             {
                 this.InicializaServer();
                 object returnValue;
-                returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                returnValue = this.service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (returnValue == null)
                     returnValue = DBNull.Value;
@@ -133,7 +133,7 @@ namespace KactusComBridge
             try
             {
                 object returnValue;
-                returnValue = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
+                returnValue = this.service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
                 // The caller gets "" back in Params, not the array the service may have changed.
                 Params = "";
 
@@ -148,7 +148,7 @@ namespace KactusComBridge
                 // Reuses the same wrapped va, so the retry sends what the first attempt sent.
                 this.InicializaServer();
                 object returnValue;
-                returnValue = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
+                returnValue = this.service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
                 Params = "";
 
                 return returnValue;
@@ -157,7 +157,7 @@ namespace KactusComBridge
             {
                 this.InicializaServer();
                 object returnValue;
-                returnValue = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
+                returnValue = this.service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref va, ref OwnerData);
                 Params = "";
 
                 return returnValue;
@@ -186,7 +186,7 @@ namespace KactusComBridge
             }
             try
             {
-                return this.com.AS_DataRequest(ProviderName,va);
+                return this.service.AS_DataRequest(ProviderName,va);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -196,7 +196,7 @@ namespace KactusComBridge
             {
                 // Only a lost connection is retried here. A timeout is reported to the caller.
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, va);
+                return this.service.AS_DataRequest(ProviderName, va);
             }
             catch (TimeoutException ex)
             {
@@ -214,7 +214,7 @@ namespace KactusComBridge
         {
             try
             {
-                return this.com.AS_GetProviderNames();
+                return this.service.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -223,7 +223,7 @@ namespace KactusComBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetProviderNames();
+                return this.service.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -239,7 +239,7 @@ namespace KactusComBridge
         {
             try
             {
-                return this.com.AS_GetParams(ProviderName,ref OwnerData);
+                return this.service.AS_GetParams(ProviderName,ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -248,7 +248,7 @@ namespace KactusComBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -264,7 +264,7 @@ namespace KactusComBridge
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -273,7 +273,7 @@ namespace KactusComBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -293,7 +293,7 @@ namespace KactusComBridge
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                service.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -330,7 +330,7 @@ namespace KactusComBridge
             {
                 g_data_in = p_data_in;
                 va = (object[])p_data_in;
-                entero = com.ProgramLogin(va, out vas, out p_txtError);
+                entero = service.ProgramLogin(va, out vas, out p_txtError);
                 p_data_out = vas;
                 return entero;
             }
@@ -380,7 +380,7 @@ namespace KactusComBridge
             try
             {
                 object[] vas;
-                int entero = com.Generic(va, out vas);
+                int entero = service.Generic(va, out vas);
                 pDataOUT = vas;
                 return entero;
             }
@@ -414,9 +414,9 @@ namespace KactusComBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            if (com != null)
-                ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            if (service != null)
+                ((IClientChannel)service).Abort();
+            service = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
         #endregion
@@ -431,7 +431,7 @@ namespace KactusComBridge
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return service.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -459,7 +459,7 @@ namespace KactusComBridge
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                service.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -493,7 +493,7 @@ namespace KactusComBridge
             {
                 object[] vas;
                 object[] va = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(va, pStParams, pStTipUsua, pStCodUsua, out vas);
+                service.BuscarPathProgramaArreglo(va, pStParams, pStTipUsua, pStCodUsua, out vas);
                 pDataOUT = vas;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -527,7 +527,7 @@ namespace KactusComBridge
             try
             {
                 object[] va = (object[])pDataIN;
-                return com.GenerarRMT(va);
+                return service.GenerarRMT(va);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -560,7 +560,7 @@ namespace KactusComBridge
             {
                 object[] va = (object[])pDataIN;
 
-                com.AsignaEmpresa(va);
+                service.AsignaEmpresa(va);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -599,7 +599,7 @@ namespace KactusComBridge
             try
             {
                 va = (object[])pDataIN;
-                entero = com.EjecutarSQL(va, out vas, out pStError);
+                entero = service.EjecutarSQL(va, out vas, out pStError);
                 pDataOUT = vas;
                 return entero;
             }
@@ -612,7 +612,7 @@ namespace KactusComBridge
                 // The cast is repeated because va is not definitely assigned in this handler.
                 this.InicializaServer();
                 va = (object[])pDataIN;
-                entero = com.EjecutarSQL(va, out vas, out pStError);
+                entero = service.EjecutarSQL(va, out vas, out pStError);
                 pDataOUT = vas;
                 return entero;
             }
@@ -639,11 +639,11 @@ namespace KactusComBridge
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (service != null)
             {
                 // The channel from ServiceWrapper is cast here to IClientChannel so it can be
                 // checked and closed.
-                IClientChannel channel = (IClientChannel)com;
+                IClientChannel channel = (IClientChannel)service;
                 if (channel.State == CommunicationState.Faulted)
                     channel.Abort();
                 else
